@@ -23,7 +23,7 @@ namespace PrintBridgeService.Controllers
         {
             // Every action repeats this check, so a new endpoint needs it too.
             if (!IsLocalRequest())
-                return Forbid();
+                return StatusCode(StatusCodes.Status403Forbidden);
 
             return Ok(new { Status = "Healthy", Timestamp = DateTime.UtcNow });
         }
@@ -35,7 +35,7 @@ namespace PrintBridgeService.Controllers
         public IActionResult PrintLabel(string printerName, [FromBody] PrintRequestModel data)
         {
             if (!IsLocalRequest())
-                return Forbid();
+                return StatusCode(StatusCodes.Status403Forbidden);
 
             // Runs synchronously, so the HTTP response waits until conversion and printing finish.
             _printService.PrintHtml(true, data.Html, printerName);
@@ -46,7 +46,7 @@ namespace PrintBridgeService.Controllers
         public IActionResult Print(string printerName, [FromBody] PrintRequestModel data)
         {
             if (!IsLocalRequest())
-                return Forbid();
+                return StatusCode(StatusCodes.Status403Forbidden);
 
             _printService.PrintHtml(false, data.Html, printerName);
             return Ok();
