@@ -56,7 +56,7 @@ public class PrintBridgeTests(LoopbackService service) : IClassFixture<LoopbackS
     public async Task PrintsTheHtmlAsOnePdfPage(string route, double width, double height)
     {
         var printer = "Printer " + Guid.NewGuid();
-        var response = await _client.PostAsJsonAsync($"/print/{route}{printer}", new { html = "<p>Hello printer</p>" });
+        var response = await _client.PostAsJsonAsync($"/print/{route}{printer}", new { html = "<p>Hello café</p>" });
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var pdf = Assert.Single(Directory.GetFiles(Printed(printer)));
@@ -65,7 +65,7 @@ public class PrintBridgeTests(LoopbackService service) : IClassFixture<LoopbackS
         var page = Assert.Single(document.GetPages());
         Assert.Equal(width, page.Width, 0);
         Assert.Equal(height, page.Height, 0);
-        Assert.Equal(["Hello", "printer"], page.GetWords().Select(word => word.Text));
+        Assert.Equal(["Hello", "café"], page.GetWords().Select(word => word.Text));
     }
 
     [Fact]

@@ -22,7 +22,7 @@ namespace PrintBridgeService.Services
                 tempHtmlPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".html");
 
                 // schrijf HTML naar bestand
-                File.WriteAllText(tempHtmlPath, html);
+                File.WriteAllText(tempHtmlPath, html, System.Text.Encoding.UTF8);
 
                 // 1) Gebruik relatief pad (zelfde map als je EXE):
                 string wkhtmltopdfPath = Path.Combine(AppContext.BaseDirectory, "wkhtmltopdf.exe");
