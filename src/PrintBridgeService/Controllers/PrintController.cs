@@ -62,7 +62,7 @@ namespace PrintBridgeService.Controllers
             // Loopback IPv4 (127.0.0.1)
             if (IPAddress.IsLoopback(remoteIp)) return true;
             // Loopback IPv6 (::1)
-            if (remoteIp.Equals(IPAddress.Parse("::1"))) return true;
+            if (remoteIp.Equals(IPAddress.IPv6Loopback)) return true;
 
             return false;
         }
