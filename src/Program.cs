@@ -1,7 +1,4 @@
-using SolraVia.PrintBridgeService;
 using PrintBridgeService.Services;
-using Microsoft.Extensions.FileProviders;
-using Microsoft.AspNetCore.Cors;
 using PrintBridgeService;
 
 var builder = WebApplication.CreateBuilder(args);
