@@ -71,8 +71,6 @@ namespace PrintBridgeService.Services
                     // deletes it.
                     printProcess?.WaitForExit();
                 }
-
-                return; 
             }
             catch (Exception ex)
             {
